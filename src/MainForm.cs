@@ -188,7 +188,7 @@ namespace PasToCsvConverter
           if (pcs.Length >= 2 && pcs[0].StartsWith("c")) // Verifica se a primeira palavra começa com 'c' de colunas
           {
             int.TryParse(pcs[1], out columns);
-            int.TryParse(pcs[2], out others);
+            if (pcs.Length > 2) { int.TryParse(pcs[2], out others); }
           }
           if (columns <= 0) { throw new Exception("Não há informação das colunas no arquivo"); }
 
@@ -390,7 +390,7 @@ namespace PasToCsvConverter
           if (pcs.Length >= 2 && pcs[0].StartsWith("c")) // Verifica se a primeira palavra começa com 'c' de colunas
           {
             int.TryParse(pcs[1], out columnCount);
-            int.TryParse(pcs[2], out others);
+            if (pcs.Length > 2) { int.TryParse(pcs[2], out others); }
           }
           if (columnCount <= 0) { throw new Exception("Não há informação das colunas no arquivo"); }
 
@@ -551,7 +551,7 @@ namespace PasToCsvConverter
           // Conta a quantidade de falses no vetor para obter a quantidade de colunas reais geradas no CSV
           int count = 0;
           // columnCount and rowCount count only data columns and sample lines. The "Data e Hora"
-          // column and the header line are not included in the limits checked below.
+          // column and the header line are added to them in the limits checked below.
           foreach (bool value in checkForEmptyCols)
           {
             if (!value) { count++; }
@@ -560,11 +560,11 @@ namespace PasToCsvConverter
         }
 
         // Indica se os arquivos excedem os limites para arquivos .xls anteriores ao Office 2007
-        if (columnCount > 256 && !excel2003Flag)
+        if (columnCount + 1 > 256 && !excel2003Flag)
         {
           excel2003Flag = true;
         }
-        if (rowCount > 65536 && !excel2003Flag)
+        if (rowCount + 1 > 65536 && !excel2003Flag)
         {
           excel2003Flag = true;
         }

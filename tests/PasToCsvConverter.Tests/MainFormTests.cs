@@ -128,7 +128,7 @@ namespace PasToCsvConverter.Tests
     public void ConverterWritesACsvBesideEachFile()
     {
       string a = WritePas("a.pas", "Sab Ago 03 20:31:39 2013", "c 2 0", "Temp", "Umid", "h 20:31:39", "21.5", "60");
-      string b = WritePas("b.pas", "Sat Aug 10 08:00:00 2013", "c 1 0", "Temp", "h 08:00:00", "19", "h 08:01:00", "20");
+      string b = WritePas("b.pas", "Sat Aug 10 08:00:00 2013", "c 1", "Temp", "h 08:00:00", "19", "h 08:01:00", "20");
       OpenFolder();
 
       Get<Button>("convertButton").PerformClick();
