@@ -486,7 +486,7 @@ namespace PasToCsvConverter
           }
 
           // Escreve a primeira linha
-          sw.WriteLine(line.ToString().TrimEnd(new char[] { ';' }));
+          sw.WriteLine(line.ToString().TrimEnd(new char[] { separator }));
 
           // Essa variavel armazena a quantidade de linhas do arquivo CSV gerado a parti do PAS
           rowCount = 0; 
@@ -534,7 +534,7 @@ namespace PasToCsvConverter
             if (dummy != null)
             {
               // Escreve a linha recém formatada
-              sw.WriteLine(line.ToString().TrimEnd(new char[] { ';' }));
+              sw.WriteLine(line.ToString().TrimEnd(new char[] { separator }));
 
               // Incrementa o contador de linhas
               rowCount++;
